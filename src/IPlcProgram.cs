@@ -10,7 +10,7 @@ namespace KNmPlcprBD
     [Guid("2ABF2B27-0A4A-4903-969C-2DD420BF69FE")]
     public interface IPlcProgram
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string server, string port);
         /// <summary>
         /// A return of 1 means the login was refused, and the bridge relies on this when it logs in
         /// again after a reconnect.

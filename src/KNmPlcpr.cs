@@ -37,8 +37,8 @@ namespace KNmPlcprBD
             /// <summary>
             /// Connection values from the last Set_Appserver, reused when the channel is rebuilt.
             /// </summary>
-            string g_valueA;
-            string g_valueB;
+            string g_server;
+            string g_port;
 
 
             
@@ -56,7 +56,7 @@ namespace KNmPlcprBD
             {
                 // Replaces com with a fresh channel, so the retry after this never uses the broken
                 // one.
-                Set_Appserver(g_valueA, g_valueB);
+                Set_Appserver(g_server, g_port);
                 //El objeto(g_data_out) no sirve para nada
                 if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 {
@@ -64,13 +64,13 @@ namespace KNmPlcprBD
                 }
             }
 
-            public void Set_Appserver(string valueA, string valueB)
+            public void Set_Appserver(string server, string port)
             {
-                g_valueA = valueA;
-                g_valueB = valueB;
+                g_server = server;
+                g_port = port;
 
                 // Every call creates a new channel and assigns it to com.
-                this.com = new ServiceWrapper<ServiceReference.IKNmPlcprWCF>(g_valueA, g_valueB).Channel;
+                this.com = new ServiceWrapper<ServiceReference.IKNmPlcprWCF>(g_server, g_port).Channel;
             }
 
             private void OnChannelFaulted(object sender, System.EventArgs e)
