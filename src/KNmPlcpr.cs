@@ -552,9 +552,7 @@ namespace KNmPlcprBD
                 {
                     Object[] _DataIN = (Object[])pDataIN;
 
-                    int iRetorno = com.GenerarRMT(_DataIN);
-
-                    return iRetorno;
+                    return com.GenerarRMT(_DataIN);
 
                 }
                 catch (FaultException e)
