@@ -69,7 +69,12 @@ namespace KNmPlcprBD
                 g_server = server;
                 g_port = port;
 
-                // Every call creates a new channel and assigns it to com.
+                // Every call aborts the previous channel, which may be broken, and assigns a new
+                // one to com.
+                if (this.com != null)
+                {
+                    ((IClientChannel)this.com).Abort();
+                }
                 this.com = new ServiceWrapper<ServiceReference.IKNmPlcprWCF>(g_server, g_port).Channel;
             }
 

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using System.Threading;
+using System.Threading.Tasks;
 using AppServer;
 using KNmPlcprBD;
 using Xunit;
@@ -73,6 +74,11 @@ namespace Tests
             Conectar();
             Assert.InRange(plcpr.BuscarFechaServidor(), DateTime.Now.AddMinutes(-1), DateTime.Now);
             Assert.Equal("BuscarFechaServidor()", UltimaLlamada());
+
+            // A channel that a second Set_Appserver leaves open holds up the next one.
+            Conectar();
+            Conectar();
+            Assert.True(Task.Run(() => plcpr.BuscarFechaServidor()).Wait(TimeSpan.FromSeconds(10)));
         }
 
         [Fact]
