@@ -57,8 +57,9 @@ namespace KNmPlcprBD
                 // Replaces com with a fresh channel, so the retry after this never uses the broken
                 // one.
                 Set_Appserver(g_server, g_port);
-                //El objeto(g_data_out) no sirve para nada
-                if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
+                // A lost connection or timeout makes ProgramLogin return 0 with a boxed 0 in
+                // g_data_out, so that stops here too instead of retrying without a session.
+                if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1 || g_data_out is int)
                 {
                     throw new System.Runtime.InteropServices.COMException(g_Txterror);
                 }
